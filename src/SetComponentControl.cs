@@ -1,0 +1,53 @@
+using System.Net.Security;
+using System.Net.Sockets;
+using Crestron.SimplSharp;
+using Newtonsoft.Json;
+
+namespace QSYSControlV4_2
+{
+    /// <summary>
+    /// Request envelope for setting a control that belongs to a named component.
+    /// </summary>
+    public class SetComponentControl
+    {
+        #region Properties
+
+
+        private string _jsonrpc;
+
+        [JsonProperty("json-rpc")]
+        public string jsonrpc
+        {
+            get { return _jsonrpc; }
+            set { _jsonrpc = value; }
+        }
+
+        private int _id;
+
+        public int id
+        {
+            get { return _id; }
+            set { _id = value; }
+        }
+
+        private string _method;
+
+        public string method
+        {
+            get { return _method; }
+            set { _method = value; }
+        }
+
+        private ParamsSetComponentControl _params;
+
+        [JsonProperty("params")]
+        public ParamsSetComponentControl @params
+        {
+            get { return _params; }
+            set { _params = value; }
+        }
+
+        #endregion
+    }
+
+}
