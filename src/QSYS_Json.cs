@@ -1,6 +1,4 @@
 using Crestron.SimplSharp;
-using Crestron.SimplSharp.Net;
-using Crestron.SimplSharp.Net.Http;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
