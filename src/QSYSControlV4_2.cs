@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Crestron.SimplSharp;
+using Newtonsoft.Json;
 
 namespace QSYSControlV4_2{
 	public class QSYSNamedComponent{
@@ -64,6 +65,10 @@ namespace QSYSControlV4_2{
                     // Subscription happens only when the core knows this component and the control
                     // name is new.
                     myComponentControlEvent.OnNamedControlEvent += ComponentControlEventHandler;
+                    // The control's feedback raises this component's event.
+                    myControls.Add(Name, new QSYSNamedControl() { NamedControl = Name, ID = _ID, myNamedControlEvent = myComponentControlEvent });
+                    QSYSMain.Cores[_ID].QSYSSendData(JsonConvert.SerializeObject(new { jsonrpc = "2.0", id = 2002, method = "ChangeGroup.AddComponentControl",
+                        @params = new { Id = QSYSCore.ConstCompChangeGroup, Component = new { Name = Component, Controls = new[] { new { Name } } } } }));
 				}
 			}
         }

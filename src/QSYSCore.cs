@@ -211,7 +211,10 @@ namespace QSYSControlV4_2
                     if (QSYSMain.Cores.ContainsKey(CoreID))
                     {
                         if (CoreClient != null)
+                        {
                             CoreClient.Dispose();
+                            CoreClient = null;                  // A new client is made for the new address
+                        }
 
                         QSYSMain.Cores.Remove(CoreID);
                         // Removing works with a new delegate because delegates compare equal when
@@ -490,6 +493,9 @@ namespace QSYSControlV4_2
                                                 JArray Controls = (JArray)jdata["params"]["Changes"];
                                                 foreach (JObject control in Controls)
                                                 {
+                                                    if (control["Component"] != null)  // A named component's control
+                                                        CoreNamedComponents[(string)control["Component"]].myControls[(string)control["Name"]].QSYSLinqResponse(control);
+                                                    else
                                                     CoreNamedControls[(string)control["Name"]].QSYSLinqResponse(control);                               // Send Linq to Matching Named Control
                                                 }
 
@@ -608,6 +614,13 @@ namespace QSYSControlV4_2
 
                                                          QSYSSendData(JsonConvert.SerializeObject(CoreChangeGroupAutoPoll, Formatting.None));
                                                     }
+
+                                                    break;
+                                                }
+                                            case 2002:                      // Component Change Group result
+                                                {
+                                                    CoreChangeComponentGroupAutoPoll.@params.Rate = PollRate;
+                                                    QSYSSendData(JsonConvert.SerializeObject(CoreChangeComponentGroupAutoPoll, Formatting.None));
 
                                                     break;
                                                 }

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using QSYSControlV4_2;
 using Xunit;
 using static QSYSControlV4_2.Tests.HostCore;
@@ -18,6 +19,15 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
+		public void Job1_NewAddressConnects()
+		{
+			using var peer = new LoopbackPeer();
+			using var host = new HostCore(1, "127.0.0.3");
+			host.Core._CoreIPAddress = "127.0.0.1";
+			while (Take(host.Connection) != 1) { }
+		}
+
+		[Fact]
 		public void Job2_EngineStatusInitializesOnlyWhenActive()
 		{
 			using var peer = new LoopbackPeer();
@@ -32,6 +42,37 @@ namespace QSYSControlV4_2.Tests
 			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":99,\"result\":{\"Platform\":\"Core 110f\",\"State\":\"Standby\",\"DesignName\":\"Room\",\"DesignCode\":\"abc\",\"IsRedundant\":false,\"IsEmulator\":true}}");
 			Assert.Equal("Standby", Take(host.Status).State);
 			Assert.Equal(0, Take(host.Init));
+		}
+
+		[Fact]
+		public void Job11_ComponentControlFeedback()
+		{
+			using var peer = new LoopbackPeer();
+			using var host = Initialized(peer, 1);
+			var component = new QSYSNamedComponent { Component = "Mixer" };
+			host.Core.RegisterNamedComponent(component, "Mixer");
+			var changes = new BlockingCollection<QSYSNamedControlChangeArgs>();
+			component.OnComponentControlEvent += (o, e) => changes.Add(e);
+			var gain = new QSYSNamedControl();
+			gain.AddNamedControl("Gain", 1);
+			var gainChanges = new BlockingCollection<QSYSNamedControlChangeArgs>();
+			gain.OnNamedControlEvent += (o, e) => gainChanges.Add(e);
+
+			component.AddControl("mute", 1);
+			var add = peer.Next("ChangeGroup.AddComponentControl");
+			Assert.Equal("{\"Id\":\"CrestronComponentChangeGroup\",\"Component\":{\"Name\":\"Mixer\",\"Controls\":[{\"Name\":\"mute\"}]}}",
+				add["params"].ToString(Newtonsoft.Json.Formatting.None));
+			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":" + add["id"] + ",\"result\":true}");
+			var autoPoll = peer.Next("ChangeGroup.AutoPoll");
+			Assert.Equal("CrestronComponentChangeGroup", (string)autoPoll["params"]["Id"]);
+			Assert.Equal(0.5, (double)autoPoll["params"]["Rate"]);
+
+			peer.Send("{\"jsonrpc\":\"2.0\",\"method\":\"ChangeGroup.Poll\",\"params\":{\"Id\":\"CrestronComponentChangeGroup\",\"Changes\":["
+				+ "{\"Component\":\"Mixer\",\"Name\":\"mute\",\"Value\":1,\"Position\":1,\"String\":\"muted\"},"
+				+ "{\"Name\":\"Gain\",\"Value\":-6,\"Position\":0.5,\"String\":\"-6.0dB\"}]}}");
+			var mute = Take(changes);
+			Assert.Equal((100, 10, "muted", 1), (mute.relValue, mute.dBValue, mute.sValue, mute.dirValue));
+			Assert.Equal("-6.0dB", Take(gainChanges).sValue);
 		}
 	}
 }
