@@ -205,7 +205,7 @@ namespace QSYSControlV4_2
             {
                 if (CoreIPAddress != value)
                 {      // New IPAddress
-                    // On an IP change the old client and event handlers are released before the
+                    // On an IP change the old client, timer and event handlers are released before the
                     // core is added again. Without this the handlers would be attached twice and
                     // every event would be handled twice.
                     if (QSYSMain.Cores.ContainsKey(CoreID))
@@ -214,6 +214,7 @@ namespace QSYSControlV4_2
                         {
                             CoreClient.Dispose();
                             CoreClient = null;                  // A new client is made for the new address
+                            KeepAlive.Stop();                   // and a new timer
                         }
 
                         QSYSMain.Cores.Remove(CoreID);
