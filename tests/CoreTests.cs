@@ -45,6 +45,45 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
+		public void Job3_LogonDecidesInitialization()
+		{
+			using var peer = new LoopbackPeer();
+			using var host = new HostCore(1);
+			host.Core.User = "admin";
+			host.Core.Pin = 123;
+			Assert.Equal(1, Take(host.Connection));
+			peer.SendEngineStatus("Active");
+			Assert.Equal("{\"User\":\"admin\",\"Password\":\"123\"}", peer.NextParams("Logon"));
+			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":100,\"result\":true}");
+			Assert.Equal(1, Take(host.Init));
+			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":100,\"result\":false}");
+			Assert.Equal(0, Take(host.Init));
+		}
+
+		[Fact]
+		public void Job9_CustomStringSentOnlyWhenValidJson()
+		{
+			using var peer = new LoopbackPeer();
+			using var host = Initialized(peer, 1);
+			host.Core.QSYSCustomString("{\"jsonrpc\":\"2.0\",\"id\":7,\"method\":");
+			host.Core.QSYSCustomString("{\"jsonrpc\":\"2.0\",\"id\":8,\"method\":\"Custom\"}");
+			Assert.Equal(8, (int)peer.Next("Custom")["id"]);
+		}
+
+		[Fact]
+		public void Job10_CountsDistinctErrorMessages()
+		{
+			using var peer = new LoopbackPeer();
+			using var host = Initialized(peer, 1);
+			string error = "{\"jsonrpc\":\"2.0\",\"id\":1001,\"error\":{\"code\":8,\"message\":\"{0}\"}}";
+			peer.Send(error.Replace("{0}", "Unknown control A") + "\0" + error.Replace("{0}", "Unknown control A") + "\0"
+				+ error.Replace("{0}", "Unknown control B"));
+			Assert.Equal(1, Take(host.Errors));
+			Assert.Equal(2, Take(host.Errors));
+			Assert.False(host.Errors.TryTake(out _, 500));
+		}
+
+		[Fact]
 		public void Job11_ComponentControlFeedback()
 		{
 			using var peer = new LoopbackPeer();

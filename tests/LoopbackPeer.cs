@@ -76,6 +76,12 @@ namespace QSYSControlV4_2.Tests
 			throw new TimeoutException("no " + method + " from the library");
 		}
 
+		/// <summary>The params of the next message with this method, as compact JSON.</summary>
+		public string NextParams(string method)
+		{
+			return Next(method)["params"].ToString(Newtonsoft.Json.Formatting.None);
+		}
+
 		public void Send(string json)
 		{
 			Assert.True(SpinWait.SpinUntil(() => client != null, 5000), "the library did not connect");
