@@ -131,8 +131,16 @@ namespace QSYSControlV4_2.Tests
 			var core = new HostCore(id);
 			Assert.Equal(1, Take(core.Connection));
 			peer.SendEngineStatus("Active");
-			Assert.Equal(1, Take(core.Init));
+			Take(core.Status);
+			core.WaitInitialized();
 			return core;
+		}
+
+		/// <summary>delInitialized(1), then the core's own flag, which it sets just after that call.</summary>
+		public void WaitInitialized()
+		{
+			Assert.Equal(1, Take(Init));
+			Assert.True(SpinWait.SpinUntil(() => Core.Init == 1, 5000));
 		}
 
 		public static T Take<T>(BlockingCollection<T> queue, int milliseconds = 5000)

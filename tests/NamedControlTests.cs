@@ -30,10 +30,8 @@ namespace QSYSControlV4_2.Tests
 			gain._Poll = 0;
 			Assert.Equal("{\"Id\":\"CrestronChangeGroup\",\"Controls\":[\"Gain\"]}", peer.NextParams("ChangeGroup.Remove"));
 
-			// The status push after reply 101 tells when the library has read that reply.
-			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":101,\"result\":true}\0" + "{\"jsonrpc\":\"2.0\",\"method\":\"EngineStatus\",\"params\":"
-				+ "{\"Platform\":\"Core\",\"State\":\"Active\",\"DesignName\":\"Room\",\"DesignCode\":\"abc\",\"IsRedundant\":false,\"IsEmulator\":false}}");
-			Take(host.Status);
+			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":101,\"result\":true}");
+			Assert.True(SpinWait.SpinUntil(() => host.Core.flagChangeGroupTimerCreated, 5000));
 			host.Core._pollRate = 25;
 			Assert.Equal(2.5, (double)peer.Next("ChangeGroup.AutoPoll")["params"]["Rate"]);
 		}
@@ -68,7 +66,7 @@ namespace QSYSControlV4_2.Tests
 			var gain = Control("Gain", new BlockingCollection<QSYSNamedControlChangeArgs>());
 			gain._dbValue = -50;                                    // not initialized yet: nothing is sent
 			peer.SendEngineStatus("Active");
-			Assert.Equal(1, Take(host.Init));
+			host.WaitInitialized();
 
 			gain._dbValue = -125;
 			Assert.Equal("{\"Name\":\"Gain\",\"Value\":-12.5}", peer.NextParams("Control.Set"));

@@ -30,7 +30,7 @@ namespace Crestron.SimplSharp
 	{
 		private readonly string text;
 
-		public SimplSharpString(string s) { text = s; }
+		private SimplSharpString(string s) { text = s; }
 
 		public static implicit operator SimplSharpString(string s) { return new SimplSharpString(s); }
 
