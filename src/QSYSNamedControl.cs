@@ -240,9 +240,7 @@ namespace QSYSControlV4_2
 				{
 					this.QSYSControlSet.@params.Position = null;
 					this.QSYSControlSet.@params.dValue = (decimal)value / 10;
-                    // Integer division on short: RampTime 250 gives a 2 second ramp, and anything
-                    // under 100 gives 0 (instantaneous).
-                    this.QSYSControlSet.@params.Ramp = (RampTime / 100);
+                    this.QSYSControlSet.@params.Ramp = (double)RampTime / 100;
 					this.QSYSControlSet.@params.Name = this.NamedControl;
 					this.myCore.QSYSSendData(JsonConvert.SerializeObject(this.QSYSControlSet, Formatting.None, JSONNamedControlIgnoreNull));
 				}
@@ -279,7 +277,7 @@ namespace QSYSControlV4_2
                     {
                         this.QSYSControlSet.@params.Position = (double)value / 100;
                         this.QSYSControlSet.@params.dValue = null;
-                        this.QSYSControlSet.@params.Ramp = (RampTime / 100);
+                        this.QSYSControlSet.@params.Ramp = (double)RampTime / 100;
                         this.QSYSControlSet.@params.Name = this.NamedControl;
                         this.myCore.QSYSSendData(JsonConvert.SerializeObject(this.QSYSControlSet, Formatting.None, JSONNamedControlIgnoreNull));
                     }

@@ -72,7 +72,7 @@ namespace QSYSControlV4_2.Tests
 			Assert.Equal("{\"Name\":\"Gain\",\"Value\":-12.5}", peer.NextParams("Control.Set"));
 			gain.RampTime = 250;
 			gain._RelValueRamp = 40;
-			Assert.Equal("{\"Name\":\"Gain\",\"Position\":0.4,\"Ramp\":2.0}", peer.NextParams("Control.Set"));
+			Assert.Equal("{\"Name\":\"Gain\",\"Position\":0.4,\"Ramp\":2.5}", peer.NextParams("Control.Set"));
 			gain._RelValue = 101;                                   // above 100: nothing is sent
 			gain._StringValue = "loud";
 			Assert.Equal("{\"Name\":\"Gain\",\"Value\":\"loud\"}", peer.NextParams("Control.Set"));
