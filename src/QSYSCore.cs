@@ -106,6 +106,7 @@ namespace QSYSControlV4_2
         internal List<string> CoreErrorList = new List<string>();
 
         internal bool flagChangeGroupTimerCreated = false;
+        private string CoreRXRemainder = "";                    // A message not yet ended by its NUL
         #endregion
 
         #region Properties
@@ -369,6 +370,7 @@ namespace QSYSControlV4_2
             {
 
                 ConnectionAttempt = 0;
+                CoreRXRemainder = "";                                       // Nothing is carried over from an earlier connection
                 client.ReceiveDataAsync(QSYSRXCallback);                    // Setup Jobs to RX & Check Connection Status
             }
             else
@@ -415,10 +417,13 @@ namespace QSYSControlV4_2
             {
                 if (byteCount > 0)
                 {
-                    string response = Encoding.ASCII.GetString(RXclient.IncomingDataBuffer, 0, byteCount);
+                    string response = CoreRXRemainder + Encoding.ASCII.GetString(RXclient.IncomingDataBuffer, 0, byteCount);
                     // Each message from the core ends in a NUL, so one read can hold several
-                    // messages and ends with an empty piece after the last terminator.
+                    // messages. The piece after the last terminator is empty, or the start of a
+                    // message that the next read ends; it is kept for that read.
                     string[] qsysResponse = response.Split('\0');
+                    CoreRXRemainder = qsysResponse[qsysResponse.Length - 1];
+                    qsysResponse[qsysResponse.Length - 1] = "";
 
                     if (CoreDebug > 3)
                         CrestronConsole.PrintLine("Program - {0} - Core {1} @ {2} Response Received - {3} is {4} long \n", QSYSMain.progslot, CoreID, CoreIPAddress, response, response.Length);
@@ -429,7 +434,7 @@ namespace QSYSControlV4_2
 
                     foreach (string x in qsysResponse)
                     {
-                        // The length test also skips the empty piece left after the final NUL.
+                        // The length test also skips the piece kept after the final NUL.
                         if (x.Length > 1)                                   // Qsys Core sends lone /0 as a keep alive
                         {
                             JObject jdata = JObject.Parse(x);
@@ -492,6 +497,7 @@ namespace QSYSControlV4_2
                                                 // An unknown name throws, and the outer catch then
                                                 // skips the rest of this read.
                                                 JArray Controls = (JArray)jdata["params"]["Changes"];
+                                                lock (CoreNamedControls) lock (CoreNamedComponents)
                                                 foreach (JObject control in Controls)
                                                 {
                                                     if (control["Component"] != null)  // A named component's control
@@ -583,9 +589,9 @@ namespace QSYSControlV4_2
                                             case 1001:
                                                 {
                                                     // The result is a single control object or an array
-                                                    // of them; the text is checked for '[' to tell
-                                                    // which.
-                                                    if (!jdata["result"].ToString().Contains("["))
+                                                    // of them.
+                                                    lock (CoreNamedControls)
+                                                    if (!(jdata["result"] is JArray))
                                                     {
                                                         JObject control = (JObject)jdata["result"];
                                                         CoreNamedControls[(string)control["Name"]].QSYSLinqResponse(control);                   // Send Linq to Matching Named Control
@@ -632,7 +638,7 @@ namespace QSYSControlV4_2
                                     }
                                     catch(Exception e)
                                     {
-                                        CrestronConsole.PrintLine("Program - {0} - Core {1} @ {2} Process Result - Exception = {3}", QSYSMain.progslot, CoreID, CoreIPAddress, e.InnerException);
+                                        CrestronConsole.PrintLine("Program - {0} - Core {1} @ {2} Process Result - Exception = {3}", QSYSMain.progslot, CoreID, CoreIPAddress, e.Message);
                                     }
                                     
                                 }

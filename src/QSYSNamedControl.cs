@@ -387,8 +387,9 @@ namespace QSYSControlV4_2
 				var IntValue = (float)jData["Value"];
 				// Rebuilds tenths from one decimal place: -12.5 gives "-12.5" then -125. A value
 				// between -1 and 1 drops its leading zero under "#.0", e.g. 0.5 gives ".5" then 5.
+				// Tenths beyond a short's range, such as 5000 Hz, are held at its limit.
 				var StringValue = IntValue.ToString("#.0");
-				this.dbValue = short.Parse(StringValue.Replace(".", ""));
+				this.dbValue = (short)Math.Clamp(long.Parse(StringValue.Replace(".", "")), short.MinValue, short.MaxValue);
 				this.DirValue = Convert.ToInt16(((float)jData["Value"]));
 				this.StringValue = (string)jData["String"];
 				myNamedControlEvent.Fire_OnNamedControlChange(new QSYSNamedControlChangeArgs(this.RelValue, this.dbValue, this.StringValue,this.DirValue));
@@ -439,7 +440,7 @@ namespace QSYSControlV4_2
 					this.RelValue = Convert.ToUInt16(((float)jData["Position"]) * 100);
 					var IntValue = (float)jData["Value"];
 					var StringValue = IntValue.ToString("#.0");
-					this.dbValue = short.Parse(StringValue.Replace(".", ""));
+					this.dbValue = (short)Math.Clamp(long.Parse(StringValue.Replace(".", "")), short.MinValue, short.MaxValue);
 					this.DirValue = Convert.ToInt16(((float)jData["Value"]));
 					this.StringValue = (string)jData["String"];
 					myNamedControlEvent.Fire_OnNamedControlChange(new QSYSNamedControlChangeArgs(this.RelValue, this.dbValue, this.StringValue,this.DirValue));

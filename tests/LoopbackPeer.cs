@@ -82,10 +82,10 @@ namespace QSYSControlV4_2.Tests
 			return Next(method)["params"].ToString(Newtonsoft.Json.Formatting.None);
 		}
 
-		public void Send(string json)
+		public void Send(string json, string end = "\0")
 		{
 			Assert.True(SpinWait.SpinUntil(() => client != null, 5000), "the library did not connect");
-			client.Send(Encoding.ASCII.GetBytes(json + "\0"));
+			client.Send(Encoding.ASCII.GetBytes(json + end));
 		}
 
 		public void SendEngineStatus(string state)

@@ -55,6 +55,16 @@ namespace QSYSControlV4_2.Tests
 
 			peer.Send("{\"jsonrpc\":\"2.0\",\"id\":1001,\"result\":{\"Name\":\"Gain\",\"Value\":0.5,\"Position\":0.1,\"String\":\"0.5dB\"}}");
 			Assert.Equal(5, Take(changes).dBValue);
+
+			// A poll split over two reads, for a value whose tenths are beyond a short.
+			Control("Frequency", changes);
+			string poll = "{\"jsonrpc\":\"2.0\",\"method\":\"ChangeGroup.Poll\",\"params\":{\"Id\":\"CrestronChangeGroup\",\"Changes\":["
+				+ "{\"Name\":\"Frequency\",\"Value\":5000,\"Position\":0.25,\"String\":\"5.00kHz\"}]}}";
+			peer.Send(poll.Substring(0, 60), "");
+			Thread.Sleep(200);
+			peer.Send(poll.Substring(60));
+			e = Take(changes);
+			Assert.Equal((25, 32767, "5.00kHz", 5000), (e.relValue, e.dBValue, e.sValue, e.dirValue));
 		}
 
 		[Fact]
