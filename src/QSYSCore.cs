@@ -75,7 +75,7 @@ namespace QSYSControlV4_2
             method = "ChangeGroup.AutoPoll",
             @params = new JSONAutoPollParams
             {
-                Id = "CrestronChangeGroup",
+                Id = ConstChangeGroup,
                 Rate = .5,
             }
         };
@@ -87,7 +87,7 @@ namespace QSYSControlV4_2
             method = "ChangeGroup.AutoPoll",
             @params = new JSONAutoPollParams
             {
-                Id = "CrestronComponentChangeGroup",
+                Id = ConstCompChangeGroup,
                 Rate = .5,
             }
         };

@@ -153,7 +153,7 @@ namespace QSYSControlV4_2
 			method = "",
 			@params = new JSONParamsAddRemoveNamedControls()
 			{
-				Id = "CrestronChangeGroup",
+				Id = QSYSCore.ConstChangeGroup,
 				Controls = new List<string>()
 			}
 		};
