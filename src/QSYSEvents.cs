@@ -296,20 +296,20 @@ namespace QSYSControlV4_2
         /// <summary>
         /// Public constructor for the latch index Control
         /// </summary>
-        public QSYSNamedControlChangeArgs(ushort _lIndex, string _lstringValuestring, string _lfstringValue) 
+        public QSYSNamedControlChangeArgs(ushort _lIndex, string _lstringValue, string _lfstringValue) 
         { 
             this.lIndex = _lIndex;
-            this.lsValue = _lstringValuestring;
+            this.lsValue = _lstringValue;
             this.lfsValue = _lfstringValue;
         }
 
         /// <summary>
         /// Latch update without lfsValue, which is left null.
         /// </summary>
-        public QSYSNamedControlChangeArgs(ushort _lIndex, string _lstringValuestring) 
+        public QSYSNamedControlChangeArgs(ushort _lIndex, string _lstringValue) 
         { 
             this.lIndex = _lIndex;
-            this.lsValue = _lstringValuestring;
+            this.lsValue = _lstringValue;
         }
 
 
@@ -402,15 +402,15 @@ namespace QSYSControlV4_2
         /// </summary>
         /// <param name="_platform">Platform of the core</param>
         /// <param name="_state">State of the core</param>
-        /// <param name="_desginname">Design name of the core</param>
+        /// <param name="_designname">Design name of the core</param>
         /// <param name="_designcode">Designcode of the core</param>
         /// <param name="_isredundant">Checks if the core is a redundant core</param>
         /// <param name="_isemulator">Checks if the core is an emulator</param>
-        public QSYSStatusChangeArgs(string _platform, string _state, string _desginname, string _designcode, bool _isredundant, bool _isemulator) 
+        public QSYSStatusChangeArgs(string _platform, string _state, string _designname, string _designcode, bool _isredundant, bool _isemulator) 
         {
             this.Platform = _platform;
             this.State = _state;
-            this.DesignName = _desginname;
+            this.DesignName = _designname;
             this.DesignCode = _designcode;
             // True becomes 1 and false becomes 0.
             if(_isredundant)

@@ -27,18 +27,18 @@ namespace QSYSControlV4_2
 		public string StringValue = "";
 		public short DirValue;
 		public delegate void ListItemSelected(SimplSharpString SelectedItem);
-		private ListItemSelected k;
+		private ListItemSelected _delItemSelected;
 		public ListItemSelected delItemSelected
 		{
-			get { return k; }
-			set { k = value; }
+			get { return _delItemSelected; }
+			set { _delItemSelected = value; }
 		}
 		public delegate void ListItemCount(ushort ItemCount);
-		private ListItemCount l;
+		private ListItemCount _delItemCount;
 		public ListItemCount delItemCount
 		{
-			get { return l; }
-			set { l = value; }
+			get { return _delItemCount; }
+			set { _delItemCount = value; }
 		}
 
 		#region Event Forwarder for named controls
@@ -384,12 +384,12 @@ namespace QSYSControlV4_2
 			{
 				// Position 0.5 becomes RelValue 50.
 				this.RelValue = Convert.ToUInt16(((float)jData["Position"]) * 100);
-				var IntValue = (float)jData["Value"];
+				var FloatValue = (float)jData["Value"];
 				// Rebuilds tenths from one decimal place: -12.5 gives "-12.5" then -125. A value
 				// between -1 and 1 drops its leading zero under "#.0", e.g. 0.5 gives ".5" then 5.
 				// Tenths beyond a short's range, such as 5000 Hz, are held at its limit.
-				var StringValue = IntValue.ToString("#.0");
-				this.dbValue = (short)Math.Clamp(long.Parse(StringValue.Replace(".", "")), short.MinValue, short.MaxValue);
+				var TenthsText = FloatValue.ToString("#.0");
+				this.dbValue = (short)Math.Clamp(long.Parse(TenthsText.Replace(".", "")), short.MinValue, short.MaxValue);
 				this.DirValue = Convert.ToInt16(((float)jData["Value"]));
 				this.StringValue = (string)jData["String"];
 				myNamedControlEvent.Fire_OnNamedControlChange(new QSYSNamedControlChangeArgs(this.RelValue, this.dbValue, this.StringValue,this.DirValue));
@@ -438,9 +438,9 @@ namespace QSYSControlV4_2
 				else
 				{
 					this.RelValue = Convert.ToUInt16(((float)jData["Position"]) * 100);
-					var IntValue = (float)jData["Value"];
-					var StringValue = IntValue.ToString("#.0");
-					this.dbValue = (short)Math.Clamp(long.Parse(StringValue.Replace(".", "")), short.MinValue, short.MaxValue);
+					var FloatValue = (float)jData["Value"];
+					var TenthsText = FloatValue.ToString("#.0");
+					this.dbValue = (short)Math.Clamp(long.Parse(TenthsText.Replace(".", "")), short.MinValue, short.MaxValue);
 					this.DirValue = Convert.ToInt16(((float)jData["Value"]));
 					this.StringValue = (string)jData["String"];
 					myNamedControlEvent.Fire_OnNamedControlChange(new QSYSNamedControlChangeArgs(this.RelValue, this.dbValue, this.StringValue,this.DirValue));
