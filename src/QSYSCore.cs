@@ -135,7 +135,6 @@ namespace QSYSControlV4_2
         #region Events
 
         public QSYSCoreEvent CoreEvent = new QSYSCoreEvent();
-        private event EventHandler<QSYSCoreChangeArgs> _onCoreChangeEvent;
 
         /// <summary>
         /// The empty delegate keeps the invocation list non-null, so raising the event with no
@@ -158,7 +157,6 @@ namespace QSYSControlV4_2
         }
 
         public QSYSStatusEvent StatusEvent = new QSYSStatusEvent();
-        private event EventHandler<QSYSStatusChangeArgs> _onCoreStatusChangeEvent;
 
         private EventHandler<QSYSStatusChangeArgs> coreStatusHandlers = delegate { };
         public event EventHandler<QSYSStatusChangeArgs> onCoreStatusChangeEvent
@@ -266,11 +264,11 @@ namespace QSYSControlV4_2
             // see the new value.
             CoreEvent.Fire_OnCoreEvent(new QSYSCoreChangeArgs(CoreClientStatus));
 
-            // 2 is treated as connected here, the same value QSYSSendData and _pollRate test.
-            switch ((ushort)clientSocketStatus)
+            // Connected is status 2, the value QSYSSendData and _pollRate test.
+            switch (clientSocketStatus)
             {
 
-                case 2: // Connected
+                case SocketStatus.SOCKET_STATUS_CONNECTED:
                 {
                    
                         ConnectionAttempt = 0;
@@ -366,7 +364,7 @@ namespace QSYSControlV4_2
         private void QSYSCoreConnectCallback(TCPClient client)
         {
            
-            if (client.ClientStatus == Crestron.SimplSharp.CrestronSockets.SocketStatus.SOCKET_STATUS_CONNECTED)
+            if (client.ClientStatus == SocketStatus.SOCKET_STATUS_CONNECTED)
             {
 
                 ConnectionAttempt = 0;
