@@ -8,7 +8,7 @@ namespace QSYSControlV4_2.Tests
 	public class CoreTests
 	{
 		[Fact]
-		public void Job1_ConnectsReportsLossAndRetries()
+		public void ConnectsReportsLossAndRetries()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = new HostCore(1);
@@ -19,7 +19,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job1_NewAddressConnects()
+		public void NewAddressConnects()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = new HostCore(1, "127.0.0.3");
@@ -28,7 +28,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job2_EngineStatusInitializesOnlyWhenActive()
+		public void EngineStatusInitializesOnlyWhenActive()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = new HostCore(1);
@@ -45,7 +45,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job3_LogonDecidesInitialization()
+		public void LogonDecidesInitialization()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = new HostCore(1);
@@ -61,7 +61,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job9_CustomStringSentOnlyWhenValidJson()
+		public void CustomStringSentOnlyWhenValidJson()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
@@ -71,7 +71,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job10_CountsDistinctErrorMessages()
+		public void CountsDistinctErrorMessages()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
@@ -84,7 +84,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job11_ComponentControlFeedback()
+		public void ComponentControlFeedback()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);

@@ -17,7 +17,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job4_ChangeGroupAndPollRate()
+		public void ChangeGroupAndPollRate()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
@@ -37,7 +37,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job5_FeedbackFromPollAndFromSetReply()
+		public void FeedbackFromPollAndFromSetReply()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
@@ -68,7 +68,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job6_SettersSendTheirForms()
+		public void SettersSendTheirForms()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = new HostCore(1);
@@ -93,7 +93,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job7_ListChoicesAndSelection()
+		public void ListChoicesAndSelection()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
@@ -122,7 +122,7 @@ namespace QSYSControlV4_2.Tests
 		}
 
 		[Fact]
-		public void Job8_SnapshotSaveAndLoad()
+		public void SnapshotSaveAndLoad()
 		{
 			using var peer = new LoopbackPeer();
 			using var host = Initialized(peer, 1);
